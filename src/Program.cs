@@ -46,9 +46,10 @@ public class Program
 
         // Receives the built Config, so it has to come after Build.
         Kernel.SetupLogging(Config, "./log", "tester", "SpecificClass");
-        // This decoding is outside any try block, so a string that is not valid base64 throws
-        // FormatException and ends Main before any stage runs.
-        var keyBytes = Convert.FromBase64String("YOUR_BASE64_AES_KEY");
+        new Obrolia.My.Crypto.Tester.SpecificClass().DoAction();
+        // This decoding is outside any try block, so the sample key must stay valid base64 (a
+        // 32-byte AES-256 key); otherwise FormatException ends Main before any stage runs.
+        var keyBytes = Convert.FromBase64String("rw9+30X9w60N5Ae4UC1wK2RPjhHyv2uyZqlenvEtkv0=");
         var ivBytes = Convert.FromBase64String("AQIDBAUGBwgJCgsMDQ4PEA==");
         var inputText = "{\n  \"port\": null,\n  \"ean\": \"sampledevice-9999\",\n  \"hash\": \"\",\n  \"lastApiCall\": \"0001-01-01T00:00:00\",\n  \"services\": [],\n  \"purchases\": [],\n  \"geoLocation\": null,\n  \"crmInfo\": null,\n  \"alert\": false,\n  \"name\": null,\n  \"dns\": {\n    \"internalIP\": \"0.0.0.0\",\n    \"ip\": \"\",\n    \"iPv6\": \"\",\n    \"name\": null,\n    \"port\": \"0\",\n    \"dnsName\": null,\n    \"ean\": \"sampledevice-9999\",\n    \"hash\": null,\n    \"reserved\": false,\n    \"confirmed\": false,\n    \"deviceId\": 0,\n    \"id\": 1\n  },\n  \"id\": 1\n}";
         Log.Logger.Debug($"IV Length: {ivBytes.Length}");
@@ -89,7 +90,7 @@ public class Program
 
         // The string overloads take key and IV as base64 text rather than decoded bytes; the same
         // two strings also initialize the archive stage.
-        var key64Encrypt = "YOUR_BASE64_AES_KEY";
+        var key64Encrypt = "rw9+30X9w60N5Ae4UC1wK2RPjhHyv2uyZqlenvEtkv0=";
         var iv64Encrypt = "AQIDBAUGBwgJCgsMDQ4PEA==";
         // Logs the character count of the base64 string, which differs from the decoded byte count
         // logged before the first stage.

@@ -14,10 +14,16 @@ public class ProgramTests
     private static readonly string LogFolder = Path.Combine(Directory.GetCurrentDirectory(), "log");
     private static readonly Regex EventStart = new(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{3} [+-]\d\d:\d\d \[(\w{3})\] ", RegexOptions.Multiline);
 
-    private static void Run()
+    /// <summary>Closes the previous run's logger and removes its log folder.</summary>
+    private static void ClearLog()
     {
         Log.CloseAndFlush();
         if (Directory.Exists(LogFolder)) Directory.Delete(LogFolder, true);
+    }
+
+    private static void Run()
+    {
+        ClearLog();
         Program.Main([]);
     }
 
@@ -79,8 +85,7 @@ public class ProgramTests
         File.Move(file, file + ".away");
         try
         {
-            Log.CloseAndFlush();
-            if (Directory.Exists(LogFolder)) Directory.Delete(LogFolder, true);
+            ClearLog();
             Assert.Throws<FileNotFoundException>(() => Program.Main([]));
             Assert.False(Directory.Exists(LogFolder));
         }

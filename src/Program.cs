@@ -154,7 +154,7 @@ public class Program
             // The encrypted archive comes back through the ref parameter; the size log below
             // treats a null result as 0 bytes.
             compressCypher.CompressAndEncryptFiles(
-                new Obrolia.Tools.Crypto.Cypher(),
+                new Cypher(),
                 inputFiles,
                 ref outZip);
 
@@ -162,7 +162,7 @@ public class Program
 
             // 3) Decrypt & unzip in memory
             decompressDecypher.DecryptAndDecompressFiles(
-                new Obrolia.Tools.Crypto.Cypher(),
+                new Cypher(),
                 outZip,
                 ref fileDataOut);
 
